@@ -1,0 +1,203 @@
+using System;
+using System.Configuration;
+using System.Xml;
+
+public class AnyConfig : AppSettingsReader
+{
+    private XmlNode node = null;
+
+    private string _cfgFile;
+
+    public string cfgFile
+    {
+        get { return _cfgFile; }
+        set { _cfgFile = value; }
+    }
+
+    public AnyConfig()
+    { }
+
+    public string GetValue(String key)
+    {
+        return Convert.ToString(GetValue(key, typeof(String)));
+    }
+
+    /// <summary>
+    /// Reads the inner text of the node selected by key and converts it to string, bool, int, double or DateTime.
+    /// Other types are returned as string.
+    /// </summary>
+    public object GetValue(String key, Type sType)
+    {
+        XmlDocument xDoc = new XmlDocument();
+        object value = String.Empty;
+
+        // Loading sits outside the try, so a missing or malformed file throws to the caller
+        // instead of returning the empty-string fallback.
+        loadDoc(xDoc);
+
+        string strField = key;
+        try
+        {
+            node = xDoc.SelectSingleNode(strField);
+            if (node != null)
+                value = node.InnerText;
+
+            if (sType == typeof(string))
+            {
+                return Convert.ToString(value);
+            }
+
+            if (sType == typeof(bool))
+            {
+                // Only the exact texts "True" and "False" are parsed; any other text, including
+                // "true" or an absent node, yields false.
+                if (value.Equals("True") || value.Equals("False"))
+                    return Convert.ToBoolean(value);
+                else
+                    return false;
+            }
+
+            if (sType == typeof(int))
+                return Convert.ToInt32(value);
+
+            if (sType == typeof(double))
+                return Convert.ToDouble(value);
+
+            if (sType == typeof(DateTime))
+                return Convert.ToDateTime(value);
+
+            return Convert.ToString(value);
+
+        }
+        catch (Exception)
+        {
+            // A failed conversion returns an empty string even when a number or date was asked
+            // for, so callers that cast the result must expect that.
+            return String.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Removes every node selected by key from its parent and saves the document.
+    /// </summary>
+    public bool removeElement(String key)
+    {
+        XmlDocument xDoc = new XmlDocument();
+        loadDoc(xDoc);
+
+        try
+        {
+            XmlNodeList nodes = xDoc.SelectNodes(key);
+
+            foreach (XmlNode node in nodes)
+            {
+                if (node != null)
+                {
+                    this.node = node.ParentNode;
+                    this.node.RemoveChild(node);
+                    // The document is saved once per removed node, and true is returned even when
+                    // nothing matched.
+                    saveDoc(xDoc, _cfgFile);
+                }
+            }
+            return true;
+        }
+        catch
+        {
+            return false;
+        }
+
+    }
+
+    public XmlNode GetNode(string key)
+    {
+        XmlDocument xDoc = new XmlDocument();
+
+        loadDoc(xDoc);
+
+        try
+        {
+            string strField = key;
+
+            this.node = xDoc.SelectSingleNode(key);
+
+            return this.node;
+
+        }
+        catch
+        {
+            return null;
+        }
+    }
+
+    public bool replaceElement(String key, XmlNode newNode)
+    {
+        XmlDocument xDoc = new XmlDocument();
+        loadDoc(xDoc);
+
+        try
+        {
+            string strField = key;
+
+            this.node = xDoc.SelectSingleNode(key);
+            if (this.node == null)
+            {
+                //locate the section string
+                int lastPartDex = key.LastIndexOf("/") + 1;
+                // The new element's name is the text between the last "/" and the last "[", so a
+                // key like "a/b[@x='1']" gives "b"; a key without "[" makes the length negative,
+                // the call throws and false is returned.
+                int length = key.LastIndexOf("[") - lastPartDex;
+                strField = key.Substring(lastPartDex, length);
+
+                //add a new node if none exist
+                XmlElement newElement = xDoc.CreateElement(strField);
+                this.node = xDoc.DocumentElement.AppendChild(newElement);
+            }
+
+            // Only the children of newNode are copied; its own attributes are not carried over.
+            node.InnerXml = newNode.InnerXml;
+
+            saveDoc(xDoc, _cfgFile);
+
+            return true;
+        }
+        catch
+        {
+            return false;
+        }
+    }
+
+    #region "Private"
+    private void saveDoc(XmlDocument doc, String docPath)
+    {
+        // Changes are kept in memory only when the file name is exactly "web.config", matched
+        // case-sensitively, yet callers still get true.
+        if (_cfgFile.Equals("web.config"))
+        {
+            return;
+        }
+
+        try
+        {
+            XmlTextWriter writer = new XmlTextWriter(docPath, null);
+            writer.Formatting = Formatting.Indented;
+            doc.WriteTo(writer);
+            writer.Flush();
+            writer.Close();
+        }
+        catch
+        {
+        }
+    }
+
+    private void loadDoc(XmlDocument doc)
+    {
+        // With no resolver set, DTDs and external entities referenced by the file are not fetched
+        // while loading.
+        doc.XmlResolver = null;
+        doc.Load(_cfgFile);
+    }
+    #endregion
+
+}
