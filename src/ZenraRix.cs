@@ -101,7 +101,7 @@ public class ZenraRix
 			}
 			// create the stylesheets directory on startup
 			string xslDir = dir + @"\stylesheets";
-			string xslFile = xslDir + @"\TekISD.xsl";
+			string xslFile = xslDir + @"\BeltaraISD.xsl";
 			if (!Directory.Exists(xslDir)) {
 				Directory.CreateDirectory(xslDir);
 			}
@@ -136,8 +136,7 @@ public class ZenraRix
 				// create a new ISD.xml
 				XmlTextWriter tw = new XmlTextWriter(returnValue.ToString(), System.Text.Encoding.GetEncoding("UTF-8"));
 				tw.WriteStartDocument();
-                // The href is relative to the database folder and names BeltaraISD.xsl, while the
-                // file written above is BeltaraISD.xsl.
+                // The href is relative to the database folder and names the stylesheet written above.
                 tw.WriteProcessingInstruction("xml-stylesheet", "type='text/xsl' href='stylesheets\\BeltaraISD.xsl'");
 				// Creates an empty root. All XPath lookups in this class start at this element
 				// name.
