@@ -94,7 +94,8 @@ public class ZenraRixTests : IDisposable
 
         Assert.Equal(path, ZenraRix.getISWDPath());
         string xsl = folder + @"\stylesheets\BeltaraISD.xsl";
-        Assert.Contains("<xsl:template match=\"WORKPRODUCT\">", File.ReadAllText(xsl));
+        Assert.Equal(new StreamReader(typeof(ZenraRix).Assembly.GetManifestResourceStream("ZenraRix.BeltaraISD.xsl")).ReadToEnd(),
+            File.ReadAllText(xsl));
         XmlDocument doc = new XmlDocument();
         doc.Load(path);
         Assert.Equal("type='text/xsl' href='stylesheets\\BeltaraISD.xsl'", doc.SelectSingleNode("processing-instruction('xml-stylesheet')").Value);
