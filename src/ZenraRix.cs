@@ -570,8 +570,12 @@ public class ZenraRix
                 {
                         // The version check becomes "curVal >= 0" under ATLEAST. With "1" meaning
                         // installed is newer, a required "2.0" against an installed "2.1" gives 1
-                        // >= 0, which is a match.
-                        curVal = compareVersions(featureValue, getVersion(fromString));
+                        // >= 0, which is a match. A work product that is not installed leaves curVal empty.
+                        string installedVersion = getVersion(fromString);
+                        if (!installedVersion.Equals(string.Empty))
+                        {
+                            curVal = compareVersions(featureValue, installedVersion);
+                        }
                         featureValue = "0";
                 }
 				else if (featureName.Equals("ENABLEDOPTIONS"))

@@ -169,6 +169,7 @@ public class ZenraRixTests : IDisposable
     [InlineData("Other", "", "", "EXISTS", false)]
     [InlineData("Scope", "VERSION", "2.0", "ATLEAST", true)]
     [InlineData("Scope", "VERSION", "2.10", "ATLEAST", false)]
+    [InlineData("Missing", "VERSION", "1.0", "ATLEAST", false)]
     [InlineData("Scope", "ENABLEDOPTIONS", "SR9", "HAS", true)]
     [InlineData("Scope", "MEMORY", "10", "ATLEAST", true)]
     [InlineData("Scope", "MEMORY", "11", "ATLEAST", false)]
