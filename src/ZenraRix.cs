@@ -78,8 +78,8 @@ public class ZenraRix
 
 	public static string getISWDPath()
 	{
-		// Falls back to the default path when the registry read fails. Because the catch is empty,
-		// a failure partway through still returns whatever path was read.
+		// Falls back to the default path when the registry read fails, and creates the folder,
+		// stylesheet and database for the path that is returned.
 		Object returnValue = @"C:\Zalrotor\ISD.xml";
         try
         {
@@ -94,6 +94,12 @@ public class ZenraRix
                 skey.SetValue("InstalledSoftwareDatabase", @"C:\Zalrotor\ISD.xml");
                 returnValue = skey.GetValue("InstalledSoftwareDatabase");
             }
+        }
+        catch
+        {
+        }
+        try
+        {
 			// create the folder on initial launch if it doesnt exist
 			string dir = Directory.GetParent(returnValue.ToString()).ToString();
 			if (!Directory.Exists(dir)) {

@@ -108,13 +108,15 @@ public class ZenraRixTests : IDisposable
         Assert.Equal("kept", File.ReadAllText(xsl));
         Assert.Equal("kept", File.ReadAllText(path));
 
-        // Without the value the default is written; without the key it only comes back.
+        // Without the value the default is written; without the key it comes back and is created.
         Environment.CurrentDirectory = folder;
         key.DeleteValue("InstalledSoftwareDatabase");
         Assert.Equal(@"C:\Zalrotor\ISD.xml", ZenraRix.getISWDPath());
         Assert.Equal(@"C:\Zalrotor\ISD.xml", key.GetValue("InstalledSoftwareDatabase"));
-        Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Zalrotor");
+        Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Zalrotor\");
+        Environment.CurrentDirectory = dir;
         Assert.Equal(@"C:\Zalrotor\ISD.xml", ZenraRix.getISWDPath());
+        Assert.True(File.Exists(@"C:\Zalrotor\ISD.xml"));
     }
 
     [Fact]
