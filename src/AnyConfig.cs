@@ -172,22 +172,22 @@ public class AnyConfig : AppSettingsReader
     private void saveDoc(XmlDocument doc, String docPath)
     {
         // Changes are kept in memory only when the file name is exactly "web.config", matched
-        // case-sensitively, yet callers still get true.
+        // case-sensitively, yet callers still get true. A failed write throws to the caller.
         if (_cfgFile.Equals("web.config"))
         {
             return;
         }
 
+        XmlTextWriter writer = new XmlTextWriter(docPath, null);
         try
         {
-            XmlTextWriter writer = new XmlTextWriter(docPath, null);
             writer.Formatting = Formatting.Indented;
             doc.WriteTo(writer);
             writer.Flush();
-            writer.Close();
         }
-        catch
+        finally
         {
+            writer.Close();
         }
     }
 

@@ -754,20 +754,26 @@ public class ZenraRix
 
     private static void saveDoc(XmlDocument doc, bool createBackup)
     {
-        // Writing is skipped when the configured file is "web.config".
+        // Writing is skipped when the configured file is "web.config". A failed write of the
+        // database throws to the caller; a failed backup is ignored.
         if (_cfgFile.Equals("web.config"))
         {
             return;
         }
-        try
-        {
-			// save the file to a format that can be read on windows
-			XmlTextWriter tw = new XmlTextWriter(_cfgFile, null);
+		// save the file to a format that can be read on windows
+		XmlTextWriter tw = new XmlTextWriter(_cfgFile, null);
+		try
+		{
 			tw.Formatting = Formatting.Indented;
 			doc.WriteTo(tw);
 			tw.Flush();
+		}
+		finally
+		{
 			tw.Close();
-            
+		}
+        try
+        {
 			if (createBackup) {
 				if (!Directory.Exists(_cfgFileBackupDir))
 				{
@@ -777,10 +783,16 @@ public class ZenraRix
 				}
 				// save a backup
 	            XmlTextWriter tw2 = new XmlTextWriter(_cfgFileBackupDir + @"ISD.xml." + DateTime.Now.ToString("yyyy-MM-dd.HH.mm"), null);
-		        tw2.Formatting = Formatting.Indented;
-			    doc.WriteTo(tw2);
-				tw2.Flush();
-			    tw2.Close();
+				try
+				{
+					tw2.Formatting = Formatting.Indented;
+					doc.WriteTo(tw2);
+					tw2.Flush();
+				}
+				finally
+				{
+					tw2.Close();
+				}
 			}
         }
         catch

@@ -74,6 +74,12 @@ public class ZenraRixTests : IDisposable
         return doc.DocumentElement;
     }
 
+    // While the stream is open, the database can be read but not written (Mono empties it).
+    static FileStream Lock()
+    {
+        return new FileStream(ZenraRix.cfgFile, FileMode.Open, FileAccess.Read, FileShare.Read);
+    }
+
     // The newest backup must hold what was saved.
     void AssertBackedUp()
     {
@@ -138,6 +144,10 @@ public class ZenraRixTests : IDisposable
         Assert.Equal("12", ZenraRix.getFeature("Scope", "MEMORY"));
         Assert.Equal("4", ZenraRix.getFeature("Tools", "SLOTS"));
         Assert.Equal("", ZenraRix.getFeature("Scope", "SLOTS"));
+        using (Lock())
+        {
+            Assert.False(ZenraRix.setFeature("Scope", "MEMORY", "14"));
+        }
     }
 
     [Fact]
@@ -212,6 +222,10 @@ public class ZenraRixTests : IDisposable
         Assert.True(ZenraRix.removeElement("//OPTION[APPNUMBER='30']"));
         Assert.Equal(new[] { "10 SR: Serial", "20 JIT: Jitter", "5 JIT2: Jitter" }, ZenraRix.getOptionList());
         AssertBackedUp();
+        using (Lock())
+        {
+            Assert.False(ZenraRix.removeElement("//OPTION[APPNUMBER='20']"));
+        }
     }
 
     [Fact]
@@ -285,6 +299,10 @@ public class ZenraRixTests : IDisposable
         Assert.Equal("Other", config.GetValue("/configuration/Name"));
         Assert.Equal("fast", config.GetValue("/configuration/Mode"));
         Assert.Null(config.GetNode("/configuration/Count"));
+        using (new FileStream(config.cfgFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+        {
+            Assert.False(config.removeElement("/configuration/Mode"));
+        }
 
         File.WriteAllText("web.config", "<configuration><Name>Probe</Name></configuration>");
         config.cfgFile = "web.config";
