@@ -49,9 +49,9 @@ public class AnyConfig : AppSettingsReader
 
             if (sType == typeof(bool))
             {
-                // Only the exact texts "True" and "False" are parsed; any other text, including
-                // "true" or an absent node, yields false.
-                if (value.Equals("True") || value.Equals("False"))
+                // "True" and "False" are parsed in any case; any other text, or an absent node,
+                // yields false.
+                if (((string)value).Equals("True", StringComparison.OrdinalIgnoreCase) || ((string)value).Equals("False", StringComparison.OrdinalIgnoreCase))
                     return Convert.ToBoolean(value);
                 else
                     return false;
@@ -71,9 +71,8 @@ public class AnyConfig : AppSettingsReader
         }
         catch (Exception)
         {
-            // A failed conversion returns an empty string even when a number or date was asked
-            // for, so callers that cast the result must expect that.
-            return String.Empty;
+            // A failed conversion returns the default of the type that was asked for.
+            return sType.IsValueType ? Activator.CreateInstance(sType) : String.Empty;
         }
     }
 

@@ -282,14 +282,14 @@ public class ZenraRixTests : IDisposable
     {
         AnyConfig config = new AnyConfig();
         config.cfgFile = Write("app.config", "<configuration><Name>Probe</Name><Count>3</Count><Ratio>0.5</Ratio>" +
-            "<On>True</On><Off>true</Off><When>2026-12-14</When></configuration>");
+            "<On>True</On><Lower>true</Lower><When>2026-12-14</When></configuration>");
         Assert.Equal("Probe", config.GetValue("/configuration/Name"));
         Assert.Equal(3, config.GetValue("/configuration/Count", typeof(int)));
         Assert.Equal(0.5, config.GetValue("/configuration/Ratio", typeof(double)));
         Assert.Equal(true, config.GetValue("/configuration/On", typeof(bool)));
-        Assert.Equal(false, config.GetValue("/configuration/Off", typeof(bool)));
+        Assert.Equal(true, config.GetValue("/configuration/Lower", typeof(bool)));
         Assert.Equal(new DateTime(2026, 12, 14), config.GetValue("/configuration/When", typeof(DateTime)));
-        Assert.Equal("", config.GetValue("/configuration/Name", typeof(int)));
+        Assert.Equal(0, config.GetValue("/configuration/Name", typeof(int)));
         Assert.Equal("3", config.GetNode("/configuration/Count").InnerText);
 
         Assert.True(config.replaceElement("/configuration/Name", Node("<Name>Other</Name>")));
