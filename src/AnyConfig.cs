@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 public class AnyConfig : AppSettingsReader
@@ -143,14 +144,15 @@ public class AnyConfig : AppSettingsReader
             {
                 //locate the section string
                 int lastPartDex = key.LastIndexOf("/") + 1;
-                // The new element's name is the text between the last "/" and the last "[", so a
-                // key like "a/b[@x='1']" gives "b"; a key without "[" makes the length negative,
-                // the call throws and false is returned.
-                int length = key.LastIndexOf("[") - lastPartDex;
+                // The new element's name is the text between the last "/" and the last "[", or the
+                // end of the key, so a key like "a/b[@x='1']" gives "b" with the attribute x="1".
+                int length = (key.LastIndexOf("[") < lastPartDex ? key.Length : key.LastIndexOf("[")) - lastPartDex;
                 strField = key.Substring(lastPartDex, length);
 
                 //add a new node if none exist
                 XmlElement newElement = xDoc.CreateElement(strField);
+                foreach (Match attribute in Regex.Matches(key.Substring(lastPartDex + length), @"@([\w.:-]+)\s*=\s*(?:'([^']*)'|""([^""]*)"")"))
+                    newElement.SetAttribute(attribute.Groups[1].Value, attribute.Groups[2].Value + attribute.Groups[3].Value);
                 this.node = xDoc.DocumentElement.AppendChild(newElement);
             }
 

@@ -735,7 +735,7 @@ public class ZenraRix
             if (oldNode == null) {
                 // split out the element name;
                 int pos = key.LastIndexOf("/") + 1;
-                int pos2 = key.LastIndexOf("[") - pos;
+                int pos2 = (key.LastIndexOf("[") < pos ? key.Length : key.LastIndexOf("[")) - pos;
                 keyT = key.Substring(pos, pos2);
                 // create parent if it doesnt exist
                 XmlElement newElement = xmlDoc.CreateElement(keyT);

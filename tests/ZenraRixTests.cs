@@ -294,7 +294,11 @@ public class ZenraRixTests : IDisposable
 
         Assert.True(config.replaceElement("/configuration/Name", Node("<Name>Other</Name>")));
         Assert.True(config.replaceElement("/configuration/Mode[1]", Node("<Mode>fast</Mode>")));
-        Assert.False(config.replaceElement("/configuration/Level", Node("<Level>1</Level>")));
+        Assert.True(config.replaceElement("/configuration/Level", Node("<Level>1</Level>")));
+        Assert.True(config.replaceElement("/configuration/add[@key='Port']", Node("<add>80</add>")));
+        Assert.True(config.replaceElement("/configuration/add[@key='Port']", Node("<add>81</add>")));
+        Assert.Equal("81", config.GetValue("/configuration/add[@key='Port']"));
+        Assert.Equal(1, config.GetNode("/configuration").SelectNodes("add").Count);
         Assert.True(config.removeElement("/configuration/Count"));
         Assert.Equal("Other", config.GetValue("/configuration/Name"));
         Assert.Equal("fast", config.GetValue("/configuration/Mode"));
