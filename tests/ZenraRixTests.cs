@@ -74,10 +74,10 @@ public class ZenraRixTests : IDisposable
         return doc.DocumentElement;
     }
 
-    // While the stream is open, the database can be read but not written (Mono empties it).
-    static FileStream Lock()
+    // While the stream is open, the file can be read but not written (Mono empties it).
+    static FileStream Lock(string path)
     {
-        return new FileStream(ZenraRix.cfgFile, FileMode.Open, FileAccess.Read, FileShare.Read);
+        return new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
     }
 
     // The newest backup must hold what was saved.
@@ -144,7 +144,7 @@ public class ZenraRixTests : IDisposable
         Assert.Equal("12", ZenraRix.getFeature("Scope", "MEMORY"));
         Assert.Equal("4", ZenraRix.getFeature("Tools", "SLOTS"));
         Assert.Equal("", ZenraRix.getFeature("Scope", "SLOTS"));
-        using (Lock())
+        using (Lock(ZenraRix.cfgFile))
         {
             Assert.False(ZenraRix.setFeature("Scope", "MEMORY", "14"));
         }
@@ -222,7 +222,7 @@ public class ZenraRixTests : IDisposable
         Assert.True(ZenraRix.removeElement("//OPTION[APPNUMBER='30']"));
         Assert.Equal(new[] { "10 SR: Serial", "20 JIT: Jitter", "5 JIT2: Jitter" }, ZenraRix.getOptionList());
         AssertBackedUp();
-        using (Lock())
+        using (Lock(ZenraRix.cfgFile))
         {
             Assert.False(ZenraRix.removeElement("//OPTION[APPNUMBER='20']"));
         }
@@ -303,7 +303,7 @@ public class ZenraRixTests : IDisposable
         Assert.Equal("Other", config.GetValue("/configuration/Name"));
         Assert.Equal("fast", config.GetValue("/configuration/Mode"));
         Assert.Null(config.GetNode("/configuration/Count"));
-        using (new FileStream(config.cfgFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+        using (Lock(config.cfgFile))
         {
             Assert.False(config.removeElement("/configuration/Mode"));
         }
