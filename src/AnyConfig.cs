@@ -36,10 +36,9 @@ public class AnyConfig : AppSettingsReader
         // instead of returning the empty-string fallback.
         loadDoc(xDoc);
 
-        string strField = key;
         try
         {
-            node = xDoc.SelectSingleNode(strField);
+            node = xDoc.SelectSingleNode(key);
             if (node != null)
                 value = node.InnerText;
 
@@ -117,8 +116,6 @@ public class AnyConfig : AppSettingsReader
 
         try
         {
-            string strField = key;
-
             this.node = xDoc.SelectSingleNode(key);
 
             return this.node;
@@ -137,8 +134,6 @@ public class AnyConfig : AppSettingsReader
 
         try
         {
-            string strField = key;
-
             this.node = xDoc.SelectSingleNode(key);
             if (this.node == null)
             {
@@ -147,7 +142,7 @@ public class AnyConfig : AppSettingsReader
                 // The new element's name is the text between the last "/" and the last "[", or the
                 // end of the key, so a key like "a/b[@x='1']" gives "b" with the attribute x="1".
                 int length = (key.LastIndexOf("[") < lastPartDex ? key.Length : key.LastIndexOf("[")) - lastPartDex;
-                strField = key.Substring(lastPartDex, length);
+                string strField = key.Substring(lastPartDex, length);
 
                 //add a new node if none exist
                 XmlElement newElement = xDoc.CreateElement(strField);

@@ -115,18 +115,15 @@ public class ZenraRix
             // existing file is never overwritten.
             if (!File.Exists(xslFile)) {
 				// open a stream
-		    	FileStream fileStream = null;
-	            fileStream = new FileStream(xslFile, FileMode.Create, FileAccess.ReadWrite);
+		    	FileStream fileStream = new FileStream(xslFile, FileMode.Create, FileAccess.ReadWrite);
                 // create a writer on the stream
                 StreamWriter streamWriter = new StreamWriter(fileStream, new UTF8Encoding());
-                Assembly _assembly; 
-                Stream _imageStream;
                 // get the current assembly
-                _assembly = Assembly.GetExecutingAssembly();
+                Assembly assembly = Assembly.GetExecutingAssembly();
                 // ask the assembly to return the proper stream
-                _imageStream = _assembly.GetManifestResourceStream("ZenraRix.BeltaraISD.xsl");
+                Stream xslStream = assembly.GetManifestResourceStream("ZenraRix.BeltaraISD.xsl");
                 // create a reader
-                StreamReader sr = new StreamReader(_imageStream);
+                StreamReader sr = new StreamReader(xslStream);
                 // read the contents of the file into a string
                 String xmlIn = sr.ReadToEnd();
 				// write the string to the file
@@ -135,7 +132,7 @@ public class ZenraRix
 				// close the stream
 				fileStream.Close();
                 // close the opened streams
-                _imageStream.Close();
+                xslStream.Close();
             } //xslFile check
 			// create ISD.xml file (if needed) on startup
 			if (!File.Exists(returnValue.ToString())) {
@@ -200,7 +197,7 @@ public class ZenraRix
             XmlNode node = xmlDoc.SelectSingleNode(xpath);
             if (node != null)
             {
-                returnValue = Convert.ToString(node.InnerText);
+                returnValue = node.InnerText;
             }
         }
         catch
@@ -241,7 +238,7 @@ public class ZenraRix
                 workproductName + @"""]/VERSION");
             if (node != null)
             {
-                returnValue = Convert.ToString(node.InnerText);
+                returnValue = node.InnerText;
             }
         }
         catch
@@ -264,7 +261,7 @@ public class ZenraRix
                 componentName + @"""]/VERSION");
             if (node != null)
             {
-                returnValue = Convert.ToString(node.InnerText);
+                returnValue = node.InnerText;
             }
         }
         catch
@@ -286,7 +283,7 @@ public class ZenraRix
                 workproductName + @"""]/FEATURES/" + featureName);
             if (node != null)
             {
-                return Convert.ToString(node.InnerText);
+                return node.InnerText;
             }
         }
         catch
@@ -704,8 +701,7 @@ public class ZenraRix
         {
             XmlDocument xmlDoc = new XmlDocument();
             loadDoc(xmlDoc);
-            XmlNodeList nodeList;
-            nodeList = xmlDoc.SelectNodes(key);
+            XmlNodeList nodeList = xmlDoc.SelectNodes(key);
 			// The file is saved, with a backup, once for each removed node. Backups made in the
 			// same minute overwrite each other.
 			foreach (XmlNode node in nodeList) {
@@ -821,10 +817,9 @@ public class ZenraRix
 		XmlDocument xmlDoc = new XmlDocument();
 		object returnValue = string.Empty;
 		loadDoc(xmlDoc);
-		string xpath = key;
 		try
 		{
-			XmlNode node = xmlDoc.SelectSingleNode(xpath);
+			XmlNode node = xmlDoc.SelectSingleNode(key);
 			if (node != null)
 			{
 				returnValue = node.InnerText;

@@ -10,8 +10,7 @@ public class ZenraRixStaticWrapper
     /// </summary>
     public int isAllowed(int appNum)
     {
-        bool allowed = ZenraRix.isAllowed(appNum);
-        if (true == allowed)
+        if (true == ZenraRix.isAllowed(appNum))
         {
             return 1;
         }
