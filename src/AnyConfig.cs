@@ -138,15 +138,15 @@ public class AnyConfig : AppSettingsReader
             if (this.node == null)
             {
                 //locate the section string
-                int lastPartDex = key.LastIndexOf("/") + 1;
+                int nameStart = key.LastIndexOf("/") + 1;
                 // The new element's name is the text between the last "/" and the last "[", or the
                 // end of the key, so a key like "a/b[@x='1']" gives "b" with the attribute x="1".
-                int length = (key.LastIndexOf("[") < lastPartDex ? key.Length : key.LastIndexOf("[")) - lastPartDex;
-                string strField = key.Substring(lastPartDex, length);
+                int nameLength = (key.LastIndexOf("[") < nameStart ? key.Length : key.LastIndexOf("[")) - nameStart;
+                string elementName = key.Substring(nameStart, nameLength);
 
                 //add a new node if none exist
-                XmlElement newElement = xDoc.CreateElement(strField);
-                foreach (Match attribute in Regex.Matches(key.Substring(lastPartDex + length), @"@([\w.:-]+)\s*=\s*(?:'([^']*)'|""([^""]*)"")"))
+                XmlElement newElement = xDoc.CreateElement(elementName);
+                foreach (Match attribute in Regex.Matches(key.Substring(nameStart + nameLength), @"@([\w.:-]+)\s*=\s*(?:'([^']*)'|""([^""]*)"")"))
                     newElement.SetAttribute(attribute.Groups[1].Value, attribute.Groups[2].Value + attribute.Groups[3].Value);
                 this.node = xDoc.DocumentElement.AppendChild(newElement);
             }

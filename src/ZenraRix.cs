@@ -34,11 +34,11 @@ using Microsoft.Win32;
 
 public struct AppListEntry
 {
-    public AppListEntry(String a, String b, String c)
+    public AppListEntry(String menu, String menuName, String target)
     {
-        menu = a;
-        menuName = b;
-        target = c;
+        this.menu = menu;
+        this.menuName = menuName;
+        this.target = target;
     }
     public String menu;
     public String menuName;
@@ -644,12 +644,12 @@ public class ZenraRix
 						// check for the word 'has'
 						// first, look for 'nL' pattern
 						string pattern = @"(\d+)(\w+)L";
-    					Match match_temp = Regex.Match(featureValue, pattern);
+    					Match match_target = Regex.Match(featureValue, pattern);
     					Match match_cur = Regex.Match(curVal, pattern);
 						// if we re both using the pattern, just verify our values against that one
-						if (match_temp.Success && match_cur.Success)
+						if (match_target.Success && match_cur.Success)
 						{
-							string target_string = Regex.Replace(match_temp.ToString(), pattern, "$1");
+							string target_string = Regex.Replace(match_target.ToString(), pattern, "$1");
 							string current_string = Regex.Replace(match_cur.ToString(), pattern, "$1");
 							if (Int32.Parse(current_string) >= Int32.Parse(target_string)) {
 								matches++;
@@ -725,16 +725,15 @@ public class ZenraRix
         {
             XmlDocument xmlDoc = new XmlDocument();
             loadDoc(xmlDoc);
-            string keyT = key;
             // Get the element from the xml config file
             XmlNode oldNode = xmlDoc.SelectSingleNode(key);
             if (oldNode == null) {
                 // split out the element name;
-                int pos = key.LastIndexOf("/") + 1;
-                int pos2 = (key.LastIndexOf("[") < pos ? key.Length : key.LastIndexOf("[")) - pos;
-                keyT = key.Substring(pos, pos2);
+                int nameStart = key.LastIndexOf("/") + 1;
+                int nameLength = (key.LastIndexOf("[") < nameStart ? key.Length : key.LastIndexOf("[")) - nameStart;
+                string elementName = key.Substring(nameStart, nameLength);
                 // create parent if it doesnt exist
-                XmlElement newElement = xmlDoc.CreateElement(keyT);
+                XmlElement newElement = xmlDoc.CreateElement(elementName);
                 // The new element is always appended to the root, whatever parent the key names.
                 oldNode = xmlDoc.DocumentElement.AppendChild(newElement);
             }
